@@ -1,7 +1,11 @@
 using System;
+using System.Collections;
 using System.Data;
 using System.Windows.Forms;
 using com.PELLATIX.PopEditCtl;
+using DevExpress.XtraGrid;
+using DevExpress.XtraGrid.Columns;
+using DevExpress.XtraGrid.Views.Grid;
 
 namespace Example
 {
@@ -24,7 +28,7 @@ namespace Example
             for (int i = 0; i < names.Length; i++) full.Rows.Add("C" + (i + 1).ToString("00"), names[i]);
 
             form.Text = "PopEditCtl";
-            form.SetBounds(100, 100, 460, 300);
+            form.SetBounds(100, 100, 460, 420);
             PopTextBox free = Box("Filter, CallBack", 10);
             PopTextBox must = Box("MustChoice, CancelMust '*'", 50);
             must.MustChoice = true;
@@ -43,7 +47,51 @@ namespace Example
             picked.SetBounds(10, 160, 420, 24);
             form.Controls.Add(veto);
             form.Controls.Add(picked);
+
+            GridControl parent = new GridControl();
+            GridView parentView = new GridView();
+            parent.MainView = parentView;
+            parentView.GridControl = parent;
+            DataTable orders = new DataTable();
+            orders.Columns.Add("order");
+            orders.Columns.Add("fruit");
+            orders.Rows.Add("order 1", string.Empty);
+            orders.Rows.Add("order 2", string.Empty);
+            parent.DataSource = orders;
+            parent.SetBounds(10, 230, 420, 130);
+            form.Controls.Add(parent);
+
+            RepositoryItemPopTextEdit item = new RepositoryItemPopTextEdit();
+            GridView layoutView = new GridView();
+            layoutView.Columns.Add(new GridColumn { Caption = "Code", FieldName = "code", Width = 60 });
+            layoutView.Columns.Add(new GridColumn { Caption = "Name", FieldName = "name", Width = 150 });
+            item.DropDownView = layoutView;
+            item.DataSource = new DataView(full);
+            item.Filter = "code like '{0}%' or name like '%{0}%'";
+            item.MappingName = "name";
+            item.IdCol["code"] = string.Empty;
+            item.KeyCol["code"] = "fruit";
+            item.ParentGridview = parentView;
+            item.DropDownWidth = 260;
+            item.DropDownHeight = 200;
+            item.AfterPopMenu += Picked(item.IdCol);
+            Label label = new Label();
+            label.SetBounds(10, 190, 190, 24);
+            label.Text = "PopTextEdit, KeyCol to grid";
+            PopTextEdit edit = (PopTextEdit)item.CreateEditor();
+            edit.SetBounds(210, 190, 200, 24);
+            form.Controls.Add(label);
+            form.Controls.Add(edit);
             Application.Run(form);
+        }
+
+        static EventPopMenu Picked(SortedList idCol)
+        {
+            return delegate (object sender, string item, ref bool ReStr)
+            {
+                ReStr = veto.Checked;
+                picked.Text = (ReStr ? "vetoed " : "picked ") + item + ", code=" + idCol["code"];
+            };
         }
 
         static PopTextBox Box(string caption, int y)
@@ -68,11 +116,7 @@ namespace Example
                 foreach (DataRow row in full.Select(item))
                     if (shown.Rows.Count < box.MaxRow) shown.ImportRow(row);
             };
-            box.AfterPopMenu += delegate (object sender, string item, ref bool ReStr)
-            {
-                ReStr = veto.Checked;
-                picked.Text = (ReStr ? "vetoed " : "picked ") + item + ", code=" + box.IdCol["code"];
-            };
+            box.AfterPopMenu += Picked(box.IdCol);
             form.Controls.Add(label);
             form.Controls.Add(box);
             return box;
