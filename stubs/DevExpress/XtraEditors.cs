@@ -152,5 +152,16 @@ namespace DevExpress.XtraEditors
         {
             popup.Close();
         }
+
+        /// <summary>The popup control belongs to the repository item, so it is taken out, not disposed.</summary>
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                popup.Items.Clear();
+                popup.Dispose();
+            }
+            base.Dispose(disposing);
+        }
     }
 }
