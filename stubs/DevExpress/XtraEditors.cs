@@ -58,7 +58,7 @@ namespace DevExpress.XtraEditors.Registrator
 
     public class EditorClassInfo
     {
-        public EditorClassInfo(string name, Type editorType, Type propertiesType, Type viewInfoType, object painter, bool designTimeVisible)
+        public EditorClassInfo(string name, Type editorType, Type propertiesType, Type viewInfoType, Drawing.ButtonEditPainter painter, bool designTimeVisible)
         {
             Name = name;
             EditorType = editorType;
