@@ -94,6 +94,12 @@ namespace Tests
             Assert.False(Grid.Columns[0].Visible);
             Assert.Equal(220, item.PopContainer.Width);
             Assert.Equal(140, item.PopContainer.Height);
+
+            designer.Columns[0].Visible = true;
+            designer.Columns[0].VisibleIndex = 1;
+            item.DropDownView = designer;
+            item.DataSource = new DataView(fruits.Table);
+            Assert.Equal(new[] { "name", "code" }, new[] { Grid.Columns[0].Name, Grid.Columns[1].Name });
         }
 
         [Fact]

@@ -182,15 +182,14 @@ namespace com.PELLATIX.PopEditCtl
                         column.Width = current.Width;
                         column.AppearanceHeader.Options.UseFont = true;
                         // Header and cell fonts are fixed here and ignore the source column's
-                        // appearance; each column gets two new Font objects.
-                        column.AppearanceHeader.Font = new Font("宋体", 10.5f);
+                        // appearance; every column shares the one Font of this class.
+                        column.AppearanceHeader.Font = dropDownFont;
                         column.AppearanceCell.Options.UseFont = true;
-                        column.AppearanceCell.Font = new Font("宋体", 10.5f);
+                        column.AppearanceCell.Font = dropDownFont;
                         column.Visible = current.Visible;
-                        // Every copied column gets the same VisibleIndex of 1, so the displayed
-                        // order follows the order of the adds and the grid's reindexing, not the
-                        // source view's visible order.
-                        column.VisibleIndex = 1;
+                        // Each copied column keeps the source column's VisibleIndex, so the
+                        // drop-down shows the source view's visible order.
+                        column.VisibleIndex = current.VisibleIndex;
                         column.OptionsColumn.AllowEdit = false;
                         column.OptionsColumn.AllowFocus = false;
                         column.OptionsColumn.AllowGroup = DefaultBoolean.False;
@@ -475,6 +474,7 @@ namespace com.PELLATIX.PopEditCtl
         private GridControl gridControl;
         private GridView gridView;
         private int minRow = 300;
+        private static readonly Font dropDownFont = new Font("宋体", 10.5f);
         private bool mustChoice = false;
         private GridView parentGridview;
         private bool stopChange = false;

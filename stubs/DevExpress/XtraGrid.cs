@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Linq;
 using System.Windows.Forms;
 using DevExpress.Utils;
 using DevExpress.XtraGrid.Columns;
@@ -35,7 +36,7 @@ namespace DevExpress.XtraGrid
             if (Visible) ApplyView();
         }
 
-        /// <summary>Shows the columns of the main view, or every column of the data where it has none.</summary>
+        /// <summary>Shows the columns of the main view in VisibleIndex order, or every column of the data where it has none.</summary>
         private void ApplyView()
         {
             GridView view = MainView as GridView;
@@ -45,7 +46,7 @@ namespace DevExpress.XtraGrid
             if (view.Columns.Count == 0) return;
             AutoGenerateColumns = false;
             Columns.Clear();
-            foreach (GridColumn column in view.Columns)
+            foreach (GridColumn column in view.Columns.OrderBy(c => c.VisibleIndex))
             {
                 DataGridViewTextBoxColumn shown = new DataGridViewTextBoxColumn();
                 shown.Name = shown.DataPropertyName = column.FieldName;

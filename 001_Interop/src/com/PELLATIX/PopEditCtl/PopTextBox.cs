@@ -33,6 +33,7 @@ namespace com.PELLATIX.PopEditCtl
         private DataGridView datagridv = new DataGridView();
         private ToolStripControlHost tsc;
         private ToolStripDropDown popupMenu;
+        private Form frm;
 
         private EventPopMenu BeforPopMenuEvent;
         private EventPopMenu AfterPopMenuEvent;
@@ -268,7 +269,7 @@ namespace com.PELLATIX.PopEditCtl
                     {//向下弹出
                         popupMenu.Show(
                                 this,
-                                new Point(((rShow.X + rShow.Width) - rS.Width), this.Height),
+                                new Point((rS.Width - (rShow.X + rShow.Width)), this.Height),
                                 ToolStripDropDownDirection.BelowRight
                             );
                     }
@@ -288,7 +289,7 @@ namespace com.PELLATIX.PopEditCtl
                     {//向上弹出
                         popupMenu.Show(
                                     this,
-                                    new Point(((rShow.X + rShow.Width) - rS.Width), 0),
+                                    new Point((rS.Width - (rShow.X + rShow.Width)), 0),
                                     ToolStripDropDownDirection.AboveRight
                                 );
                     }
@@ -437,7 +438,7 @@ namespace com.PELLATIX.PopEditCtl
             datagridv.KeyDown += new KeyEventHandler(PopTextBox_KeyDown);
             datagridv.CellClick += new DataGridViewCellEventHandler(PopTextBox_CellClick);
 
-            Form frm = new Form();//必须实例一个主窗体，不然datagridv显示不出来
+            frm = new Form();//必须实例一个主窗体，不然datagridv显示不出来
             frm.Controls.Add(datagridv);
             frm.SuspendLayout();
         }
@@ -446,7 +447,9 @@ namespace com.PELLATIX.PopEditCtl
         {
             if (e.KeyChar != 13 && e.KeyChar != 27)
             {
-                System.Windows.Forms.SendKeys.Send(e.KeyChar.ToString());
+                string key = e.KeyChar.ToString();
+                if ("+^%~(){}[]".IndexOf(e.KeyChar) >= 0) key = "{" + key + "}";//SendKeys的特殊字符须用{}括起
+                System.Windows.Forms.SendKeys.Send(key);
                 this.Focus();
             }
         }
@@ -671,6 +674,7 @@ namespace com.PELLATIX.PopEditCtl
                     popupMenu.Dispose();
                     popupMenu = null;
                 }
+                frm.Dispose();
             }
             base.Dispose(disposing);
         }
