@@ -434,16 +434,16 @@ namespace com.PELLATIX.PopEditCtl
             datagridv.ColumnHeadersDefaultCellStyle.WrapMode = DataGridViewTriState.False;//列标题不自动换行
             datagridv.ColumnHeadersDefaultCellStyle.BackColor = Color.FromArgb(255, 255, 192);
 
-            datagridv.KeyPress += new KeyPressEventHandler(PopTextBox_KeyPress);
-            datagridv.KeyDown += new KeyEventHandler(PopTextBox_KeyDown);
-            datagridv.CellClick += new DataGridViewCellEventHandler(PopTextBox_CellClick);
+            datagridv.KeyPress += new KeyPressEventHandler(Grid_KeyPress);
+            datagridv.KeyDown += new KeyEventHandler(Grid_KeyDown);
+            datagridv.CellClick += new DataGridViewCellEventHandler(Grid_CellClick);
 
             frm = new Form();//必须实例一个主窗体，不然datagridv显示不出来
             frm.Controls.Add(datagridv);
             frm.SuspendLayout();
         }
 
-        private void PopTextBox_KeyPress(object sender, KeyPressEventArgs e)
+        private void Grid_KeyPress(object sender, KeyPressEventArgs e)
         {
             if (e.KeyChar != 13 && e.KeyChar != 27)
             {
@@ -454,11 +454,11 @@ namespace com.PELLATIX.PopEditCtl
             }
         }
 
-        private void PopTextBox_KeyDown(object sender, KeyEventArgs e)
+        private void Grid_KeyDown(object sender, KeyEventArgs e)
         {
             if (e.KeyCode == Keys.Return && datagridv.CurrentRow != null)
             {
-                PopTextBox_CellClick(sender, new DataGridViewCellEventArgs(0, datagridv.CurrentRow.Index));
+                Grid_CellClick(sender, new DataGridViewCellEventArgs(0, datagridv.CurrentRow.Index));
                 e.SuppressKeyPress = true;
             }
             else if (e.KeyCode == Keys.Escape || e.KeyCode == Keys.Left || e.KeyCode == Keys.Right)
@@ -470,7 +470,7 @@ namespace com.PELLATIX.PopEditCtl
 
         }
 
-        private void PopTextBox_CellClick(object sender, DataGridViewCellEventArgs e)
+        private void Grid_CellClick(object sender, DataGridViewCellEventArgs e)
         {
             if (datagridv.CurrentRow != null)
             {
@@ -489,14 +489,14 @@ namespace com.PELLATIX.PopEditCtl
             }
         }
 
-        private void PopTextBox_LocationChanged(object sender, EventArgs e)
+        private void Form_Move(object sender, EventArgs e)
         {
             popupMenu.Close();
         }
 
         protected override void OnEnter(EventArgs e)
         {
-            this.FindForm().Move+=new EventHandler(PopTextBox_LocationChanged);
+            this.FindForm().Move+=new EventHandler(Form_Move);
             if (!this.ReadOnly)
             {
                 bool flag = false;
@@ -535,7 +535,7 @@ namespace com.PELLATIX.PopEditCtl
         /// </summary>
         protected override void OnLeave(EventArgs e)
         {
-            this.FindForm().Move -= new EventHandler(PopTextBox_LocationChanged);
+            this.FindForm().Move -= new EventHandler(Form_Move);
 
             popupMenu.Close();
             base.OnLeave(e);
