@@ -445,7 +445,7 @@ namespace com.PELLATIX.PopEditCtl
 
         private void Grid_KeyPress(object sender, KeyPressEventArgs e)
         {
-            if (e.KeyChar != 13 && e.KeyChar != 27)
+            if (e.KeyChar != (char)Keys.Return && e.KeyChar != (char)Keys.Escape)
             {
                 string key = e.KeyChar.ToString();
                 if ("+^%~(){}[]".IndexOf(e.KeyChar) >= 0) key = "{" + key + "}";//SendKeys的特殊字符须用{}括起
