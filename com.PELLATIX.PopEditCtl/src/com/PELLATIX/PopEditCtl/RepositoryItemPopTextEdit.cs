@@ -273,7 +273,7 @@ namespace com.PELLATIX.PopEditCtl
         {
             get
             {
-                return "PopTextEdit";
+                return PopTextEditName;
             }
         }
 
@@ -319,7 +319,7 @@ namespace com.PELLATIX.PopEditCtl
         {
             // The registration ties the editor name to PopTextEdit and this repository item;
             // EditorTypeName must return the same string for the lookup to match.
-            EditorRegistrationInfo.Default.Editors.Add(new EditorClassInfo("PopTextEdit", typeof(PopTextEdit), typeof(RepositoryItemPopTextEdit), typeof(PopupContainerEditViewInfo), new ButtonEditPainter(), true));
+            EditorRegistrationInfo.Default.Editors.Add(new EditorClassInfo(PopTextEditName, typeof(PopTextEdit), typeof(RepositoryItemPopTextEdit), typeof(PopupContainerEditViewInfo), new ButtonEditPainter(), true));
         }
 
         /// <summary>
