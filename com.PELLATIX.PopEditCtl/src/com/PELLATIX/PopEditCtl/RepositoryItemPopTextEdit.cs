@@ -169,48 +169,32 @@ namespace com.PELLATIX.PopEditCtl
                 // passed view itself is never attached, so its data, filters and events stay with
                 // it. Passing null throws when its columns are read.
                 this.gridView.Columns.Clear();
-                GridColumn current;
-                IEnumerator enumerator = value.Columns.GetEnumerator();
-                try
+                foreach (GridColumn current in value.Columns)
                 {
-                    while (enumerator.MoveNext())
-                    {
-                        current = (GridColumn)enumerator.Current;
-                        GridColumn column = new GridColumn();
-                        column.Caption = current.Caption;
-                        column.FieldName = current.FieldName;
-                        column.Width = current.Width;
-                        column.AppearanceHeader.Options.UseFont = true;
-                        // Header and cell fonts are fixed here and ignore the source column's
-                        // appearance; every column shares the one Font of this class.
-                        column.AppearanceHeader.Font = dropDownFont;
-                        column.AppearanceCell.Options.UseFont = true;
-                        column.AppearanceCell.Font = dropDownFont;
-                        column.Visible = current.Visible;
-                        // Each copied column keeps the source column's VisibleIndex, so the
-                        // drop-down shows the source view's visible order.
-                        column.VisibleIndex = current.VisibleIndex;
-                        column.OptionsColumn.AllowEdit = false;
-                        column.OptionsColumn.AllowFocus = false;
-                        column.OptionsColumn.AllowGroup = DefaultBoolean.False;
-                        column.OptionsColumn.AllowMove = false;
-                        column.OptionsColumn.AllowSize = true;
-                        this.gridView.Columns.Add(column);
-                        // Visibility is set again on the column after it joins the collection,
-                        // since setting VisibleIndex before the add changes visibility while the
-                        // column is detached.
-                        this.gridView.Columns[this.gridView.Columns.Count - 1].Visible = current.Visible;
-                    }
-                }
-                finally
-                {
-                    // The manual enumerator loop releases the enumerator the same way a foreach
-                    // statement would.
-                    IDisposable disposable = enumerator as IDisposable;
-                    if (disposable != null)
-                    {
-                        disposable.Dispose();
-                    }
+                    GridColumn column = new GridColumn();
+                    column.Caption = current.Caption;
+                    column.FieldName = current.FieldName;
+                    column.Width = current.Width;
+                    column.AppearanceHeader.Options.UseFont = true;
+                    // Header and cell fonts are fixed here and ignore the source column's
+                    // appearance; every column shares the one Font of this class.
+                    column.AppearanceHeader.Font = dropDownFont;
+                    column.AppearanceCell.Options.UseFont = true;
+                    column.AppearanceCell.Font = dropDownFont;
+                    column.Visible = current.Visible;
+                    // Each copied column keeps the source column's VisibleIndex, so the
+                    // drop-down shows the source view's visible order.
+                    column.VisibleIndex = current.VisibleIndex;
+                    column.OptionsColumn.AllowEdit = false;
+                    column.OptionsColumn.AllowFocus = false;
+                    column.OptionsColumn.AllowGroup = DefaultBoolean.False;
+                    column.OptionsColumn.AllowMove = false;
+                    column.OptionsColumn.AllowSize = true;
+                    this.gridView.Columns.Add(column);
+                    // Visibility is set again on the column after it joins the collection,
+                    // since setting VisibleIndex before the add changes visibility while the
+                    // column is detached.
+                    this.gridView.Columns[this.gridView.Columns.Count - 1].Visible = current.Visible;
                 }
             }
         }
@@ -303,12 +287,9 @@ namespace com.PELLATIX.PopEditCtl
             this.popupContainer.Size = new Size(this.DropDownWidth, this.DropDownHeight);
             this.gridControl.MainView = this.gridView;
             this.gridControl.Dock = DockStyle.Fill;
-            GridControl grid = this.gridControl;
-            BaseView[] views = new BaseView[1];
-            views[0] = this.gridView;
             // The view is registered in the grid's view collection as well as set as MainView, so
             // the grid owns and lays out the view.
-            grid.ViewCollection.AddRange(views);
+            this.gridControl.ViewCollection.AddRange(new BaseView[] { this.gridView });
             this.gridView.GridControl = this.gridControl;
             this.gridView.OptionsView.ShowGroupPanel = false;
             this.gridView.OptionsView.ShowIndicator = false;
